@@ -64,7 +64,7 @@ public class BotAvoider : MonoBehaviour
     /// </summary>
     public Vector3 DirFromAngle(float angleInDegrees, bool angleIsGlobal)
     {
-        if(angleIsGlobal){
+        if(!angleIsGlobal){
             angleInDegrees += transform.eulerAngles.y;
         }
 
