@@ -17,7 +17,7 @@ for (string line; Application.isPlaying && (line = Console.ReadLine()) != null;)
 public class Scene
 {
     public const int Cars = 8;
-    public readonly List<GameObject> made = new List<GameObject>();
+    readonly List<GameObject> made = new List<GameObject>();
     public readonly List<(AudioSource source, string label)> sounds = new List<(AudioSource, string)>();
     public readonly Material normal = new Material("normal"), active = new Material("active");
     public readonly Transform ground;
@@ -81,11 +81,11 @@ public class Scene
 
     GameObject Make(string name, Vector3 position, Transform parent = null)
     {
-        GameObject made = new GameObject(name);
-        made.transform.parent = parent;
-        made.transform.localPosition = position;
-        this.made.Add(made);
-        return made;
+        GameObject created = new GameObject(name);
+        created.transform.parent = parent;
+        created.transform.localPosition = position;
+        made.Add(created);
+        return created;
     }
 
     GameObject Car(string name, string tag, Vector3 position)
@@ -177,11 +177,11 @@ public class Scene
     public string Report()
     {
         StringBuilder text = new StringBuilder($"frame {frame}\n");
-        void Car(Component car, float speed, string more) =>
+        void Line(Component car, float speed, string more) =>
             text.Append($"{car.name} at {car.transform.position} heading {car.transform.eulerAngles.y:F1} speed {speed:F2}{more}\n");
-        if (player != null) Car(player, player.current_speed, "");
+        if (player != null) Line(player, player.current_speed, "");
         foreach (BotMover bot in bots.Where(bot => bot != null))
-            Car(bot, bot.current_speed, " material " + bot.GetComponent<MeshRenderer>().material.name);
+            Line(bot, bot.current_speed, " material " + bot.GetComponent<MeshRenderer>().material.name);
         text.Append($"cop lights {string.Join(" ", copLights.lights.Select(l => l.intensity.ToString("F2")))}, street lamp {lamp.GetComponent<Light>().intensity:F2}\n");
         text.Append($"camera {(topCamera.gameObject.activeSelf ? "top" : "first person")}\n");
         text.Append($"sounds {string.Join(", ", sounds.Where(s => s.source != null && s.source.isPlaying).Select(s => s.label))}\n");
