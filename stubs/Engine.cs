@@ -30,17 +30,18 @@ namespace UnityEngine
         // and gizmos; then the keys pressed are released and what was destroyed goes.
         public static void Step()
         {
-            foreach (MonoBehaviour behaviour in Live<MonoBehaviour>().Where(b => !b.started))
+            List<MonoBehaviour> behaviours = Live<MonoBehaviour>();
+            foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.started))
             {
                 behaviour.started = true;
                 behaviour.Send("Start");
             }
-            Send(Live<MonoBehaviour>(), "Update");
-            Send(Live<MonoBehaviour>(), "FixedUpdate");
+            Send(behaviours, "Update");
+            Send(behaviours, "FixedUpdate");
             Collide();
             foreach (AudioSource source in Live<AudioSource>()) source.Advance(Time.deltaTime);
             Gizmos.lines.Clear();
-            Send(Live<MonoBehaviour>(), "OnDrawGizmos");
+            Send(behaviours, "OnDrawGizmos");
             Input.keysDown.Clear();
             foreach (Object obj in doomed) obj.destroyed = true;
             doomed.Clear();
