@@ -83,7 +83,8 @@ public class SceneTests
         scene.Run("1");
         foreach ((float ahead, float change) in new[] { (3f, -1f), (5f, 1f) })
         {
-            Set(bot, "target_pos", new Vector2(bot.transform.position.x + ahead * bot.transform.forward.x, bot.transform.position.z + ahead * bot.transform.forward.z));
+            Vector3 target = bot.transform.position + bot.transform.forward * ahead;
+            Set(bot, "target_pos", new Vector2(target.x, target.z));
             bot.current_speed = 4;
             scene.Run("1");
             Assert.Equal(4 + change * bot.acceleration * Time.deltaTime, bot.current_speed, 4);
@@ -95,7 +96,7 @@ public class SceneTests
     {
         BotMover bot = scene.bots[0];
         scene.Run("1");
-        Place(scene.bots[1], bot.transform.position.x + 2.5f * bot.transform.forward.x, bot.transform.position.z + 2.5f * bot.transform.forward.z);
+        scene.bots[1].transform.position = bot.transform.position + bot.transform.forward * 2.5f;
         bot.current_speed = 1;
         scene.Run("1");
         Assert.True(bot.current_speed <= 1 + (bot.acceleration - bot.handBrake_dec) * Time.deltaTime);
