@@ -48,15 +48,15 @@ public class BotMover : MonoBehaviour
     }
 
     void generate_Target(){
+        int draws = 0;
         do {
-            // land_fraction scales the bounds themselves, including the ground offset, so the
-            // range shrinks toward the world origin rather than the ground centre.
-            target_pos = new Vector2(Random.Range((-ground_xHeight + ground_pos.x)* land_fraction, (ground_xHeight + ground_pos.x)* land_fraction),
-                                    Random.Range((-ground_zHeight + ground_pos.y)*land_fraction, (ground_zHeight + ground_pos.y)*land_fraction));
+            // land_fraction scales the half-widths, so the range shrinks toward the ground centre.
+            target_pos = new Vector2(Random.Range(-ground_xHeight* land_fraction + ground_pos.x, ground_xHeight* land_fraction + ground_pos.x),
+                                    Random.Range(-ground_zHeight*land_fraction + ground_pos.y, ground_zHeight*land_fraction + ground_pos.y));
         }
         // Rejects targets inside a box of target_minDistance times the half-size around the bot;
-        // if that box covers the whole range, this never ends.
-        while(target_pos.x > -target_minDistance*ground_xHeight+transform.position.x && target_pos.x < target_minDistance*ground_xHeight+transform.position.x
+        // if that box covers the whole range, the 100th draw is kept.
+        while(++draws < 100 && target_pos.x > -target_minDistance*ground_xHeight+transform.position.x && target_pos.x < target_minDistance*ground_xHeight+transform.position.x
                 && target_pos.y > -target_minDistance*ground_zHeight+transform.position.z && target_pos.y < target_minDistance*ground_zHeight+transform.position.z );
     }
 

@@ -50,6 +50,7 @@ public class SceneTests
     public void BotDrivesToTargetsItDraws()
     {
         BotMover bot = scene.bots[0];
+        scene.ground.position = new Vector3(10, 0, 10);
         scene.Run("1");
         float Distance() => Vector3.Distance(bot.transform.position, Target());
         Vector3 Target() { Vector2 t = Get<Vector2>(bot, "target_pos"); return new Vector3(t.x, 0.5f, t.y); }
@@ -59,21 +60,27 @@ public class SceneTests
         Assert.True(Distance() < before);
 
         // A target 1.5 away is kept; one within 1 is replaced, inside the ground scaled by
-        // land_fraction (half-width 16) and outside the box of 0.2 half-widths round the car.
+        // land_fraction round its centre (10 ± 16) and outside the box of 0.2 half-widths round the car.
         Vector3 kept = Target();
         Set(bot, "temp_target_pos", new Vector2(bot.transform.position.x + 1.5f, bot.transform.position.z));
         scene.Run("1");
         Assert.True(Target() == kept);
         for (int i = 0; i < 100; i++)
         {
-            Place(bot, -10, -10);
-            Set(bot, "temp_target_pos", new Vector2(-10, -10.5f));
+            Place(bot, 0, 0);
+            Set(bot, "temp_target_pos", new Vector2(0, -0.5f));
             scene.Run("1");
             Vector3 target = Target();
-            Assert.InRange(target.x, -16, 16);
-            Assert.InRange(target.z, -16, 16);
-            Assert.False(Mathf.Abs(target.x + 10) < 4 && Mathf.Abs(target.z + 10) < 4, $"{target}");
+            Assert.InRange(target.x, -6, 26);
+            Assert.InRange(target.z, -6, 26);
+            Assert.False(Mathf.Abs(target.x) < 4 && Mathf.Abs(target.z) < 4, $"{target}");
         }
+
+        // A box that covers the whole range still gives a target.
+        bot.target_minDistance = 1;
+        Place(bot, 10, 10);
+        Set(bot, "temp_target_pos", new Vector2(10, 10));
+        Assert.True(System.Threading.Tasks.Task.Run(() => scene.Run("1")).Wait(5000));
     }
 
     [Fact]
