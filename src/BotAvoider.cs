@@ -24,8 +24,8 @@ public class BotAvoider : MonoBehaviour
 
     private float getRelativeAngle(Vector3 vec){
         // Bearing of a point relative to the bot's heading in degrees; 0 means straight ahead, and
-        // the result is not wrapped to ±180.
-        return Mathf.Atan2(vec.x - transform.position.x, vec.z - transform.position.z)*Mathf.Rad2Deg - getSlopeAngle(transform.forward);
+        // the result is wrapped to ±180.
+        return Mathf.DeltaAngle(getSlopeAngle(transform.forward), Mathf.Atan2(vec.x - transform.position.x, vec.z - transform.position.z)*Mathf.Rad2Deg);
     }
 
     private float getSlopeAngle(Vector3 vec){
@@ -39,7 +39,7 @@ public class BotAvoider : MonoBehaviour
     public Collider FindNearest(Collider[] entities){
         Collider nearest = entities[0];
 
-        if(nearest.name == this.gameObject.name){
+        if(distance(nearest.transform.position) == 0){
             nearest = entities[1];
         }
 

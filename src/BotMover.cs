@@ -82,7 +82,7 @@ public class BotMover : MonoBehaviour
     }
 
     private float getRelativeAngle(Vector3 vec){
-        return Mathf.Atan2(vec.x - transform.position.x, vec.z - transform.position.z) * Mathf.Rad2Deg - getSlopeAngle(transform.forward);
+        return Mathf.DeltaAngle(getSlopeAngle(transform.forward), Mathf.Atan2(vec.x - transform.position.x, vec.z - transform.position.z) * Mathf.Rad2Deg);
     }
 
     private float getSlopeAngle(Vector3 vec){
@@ -130,7 +130,7 @@ public class BotMover : MonoBehaviour
             float inner_sum = 0;
 
             foreach(Transform ray in raycasting_points){
-                inner_sum += getRelativeAngle(ray.forward);
+                inner_sum += getRelativeAngle(transform.position + ray.forward);
 
                 test = 0;
                 RaycastHit hit;
@@ -159,7 +159,7 @@ public class BotMover : MonoBehaviour
                         // Rays that hit oncoming cars are removed from the averaged angle and add
                         // to the steering gain.
                         dist_from_obstacle += hit.distance;
-                        inner_sum -= getRelativeAngle(ray.forward);
+                        inner_sum -= getRelativeAngle(transform.position + ray.forward);
                         
                         inner = false;
                     }

@@ -69,6 +69,8 @@ namespace UnityEngine
         public static float Exp(float power) => System.MathF.Exp(power);
         public static float Sin(float f) => System.MathF.Sin(f);
         public static float Cos(float f) => System.MathF.Cos(f);
+        // The shortest turn from current to target in degrees, within ±180.
+        public static float DeltaAngle(float current, float target) => ((target - current) % 360 + 540) % 360 - 180;
     }
 
     public static class Random

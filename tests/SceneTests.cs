@@ -139,7 +139,7 @@ public class SceneTests
     }
 
     [Fact]
-    public void AvoiderSeesAndPicksTheNearestCarInView()
+    public void AvoiderPicksTheNearestCarInViewAndBotsSteerRoundIt()
     {
         BotAvoider avoider = scene.bots[0].avoider;
         scene.Run("1");
@@ -156,6 +156,36 @@ public class SceneTests
         Assert.Equal("cop", avoider.FindNearest(avoider.FindVisibleTargets(scene.bots[0].toDetect)).name);
         Place(scene.bots[2], -10, -25);
         Assert.Equal(new[] { "thief 1", "thief 2" }, avoider.FindVisibleTargets(scene.bots[0].toDetect).Select(c => c.name));
+
+        // Itself is never the pick, though a car of the same name comes first.
+        scene.bots[0].name = "thief 2";
+        BotAvoider second = scene.bots[1].avoider;
+        Assert.Same(scene.bots[0].GetComponent<Collider>(), second.FindNearest(second.FindVisibleTargets(scene.bots[1].toDetect)));
+
+        // Heading 170°, a car 30° to the right is in view across the ±180° seam.
+        scene.bots[0].transform.localRotation = Quaternion.Euler(0, 170, 0);
+        scene.bots[2].transform.position = scene.bots[0].transform.position + avoider.DirFromAngle(30, false) * 3;
+        Assert.Equal("cop", avoider.FindNearest(avoider.FindVisibleTargets(scene.bots[0].toDetect)).name);
+
+        // A car coming head-on from 30° to the right is left out of the rays' mean bearing: the bot
+        // steers a little left, the same wherever it is.
+        Place(scene.player, -15, 15);
+        Place(scene.bots[2], 15, 15);
+        float[] headings = new[] { -5f, 5f }.Select(x =>
+        {
+            BotMover bot = scene.bots[0], oncoming = scene.bots[1];
+            Place(bot, x, 0);
+            bot.transform.localRotation = Quaternion.Euler(0, 170, 0);
+            oncoming.transform.localRotation = Quaternion.Euler(0, -10, 0);
+            oncoming.transform.position = bot.transform.position + bot.transform.forward + avoider.DirFromAngle(30, false) * 4;
+            Vector3 target = bot.transform.position + bot.transform.forward * 15;
+            Set(bot, "target_pos", new Vector2(target.x, target.z));
+            Set(bot, "temp_target_pos", new Vector2(target.x, target.z));
+            scene.Run("1");
+            return bot.transform.eulerAngles.y;
+        }).ToArray();
+        Assert.Equal(headings[0], headings[1], 3);
+        Assert.InRange(headings[0], 169, 170);
     }
 
     [Fact]
