@@ -8,8 +8,8 @@ public class BotEngineAudioController : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // A stopped bot resets to -1 so the next movement starts again from the first clip.
-        if(GetComponentInParent<BotMover>().current_speed == 0){
+        // A stopped or reversing bot resets to -1 so the next movement starts again from the first clip.
+        if(GetComponentInParent<BotMover>().current_speed <= 0){
             currIndex = -1;
 
             foreach(AudioSource audio in audioSources){

@@ -124,6 +124,7 @@ public class BotMover : MonoBehaviour
         else {
             bool detect = false;
             int inner_count = 0;
+            int removed = 0;
             float test = 0;
             bool inner = true;
             bool isOptimal = false;
@@ -160,6 +161,7 @@ public class BotMover : MonoBehaviour
                         // to the steering gain.
                         dist_from_obstacle += hit.distance;
                         inner_sum -= getRelativeAngle(transform.position + ray.forward);
+                        removed++;
                         
                         inner = false;
                     }
@@ -176,7 +178,7 @@ public class BotMover : MonoBehaviour
             }
             else if(!inner){
                 // Steers toward the mean bearing of the rays that were not removed.
-                angle = inner_sum/(raycasting_points.Length - inner_count);
+                angle = inner_sum/(raycasting_points.Length - removed);
                 decelerate = false;
             } else {
                 decelerate = false;
