@@ -26,10 +26,10 @@ public class BotMover : MonoBehaviour
     private float angle = 0;
     private Vector2 target_pos;
     private Vector2 ground_pos;
-    private float ground_xHeight;
-    private float ground_zHeight;
+    private float ground_xHalfWidth;
+    private float ground_zHalfWidth;
     private Vector2 temp_target_pos;
-    private float eDistance;
+    private float emergency_distance;
 
     // Start is called before the first frame update
     void Start()
@@ -39,10 +39,10 @@ public class BotMover : MonoBehaviour
         ground_pos = new Vector2(ground.position.x, ground.position.z);
         // The factor 5 turns scale into half-width for a 10-unit plane; a scale of 4 gives a
         // half-width of 20.
-        ground_xHeight = ground.lossyScale.x * 5;
-        ground_zHeight = ground.lossyScale.z * 5;
+        ground_xHalfWidth = ground.lossyScale.x * 5;
+        ground_zHalfWidth = ground.lossyScale.z * 5;
         // Emergency ray length is half the car's height plus a 0.7 margin.
-        eDistance = transform.lossyScale.y/2 + 0.7f;
+        emergency_distance = transform.lossyScale.y/2 + 0.7f;
         target_pos = new Vector2(transform.position.x, transform.position.z);
         temp_target_pos = new Vector2(transform.position.x, transform.position.z);
     }
@@ -51,13 +51,13 @@ public class BotMover : MonoBehaviour
         int draws = 0;
         do {
             // land_fraction scales the half-widths, so the range shrinks toward the ground centre.
-            target_pos = new Vector2(Random.Range(-ground_xHeight* land_fraction + ground_pos.x, ground_xHeight* land_fraction + ground_pos.x),
-                                    Random.Range(-ground_zHeight*land_fraction + ground_pos.y, ground_zHeight*land_fraction + ground_pos.y));
+            target_pos = new Vector2(Random.Range(-ground_xHalfWidth* land_fraction + ground_pos.x, ground_xHalfWidth* land_fraction + ground_pos.x),
+                                    Random.Range(-ground_zHalfWidth*land_fraction + ground_pos.y, ground_zHalfWidth*land_fraction + ground_pos.y));
         }
         // Rejects targets inside a box of target_minDistance times the half-size around the bot;
         // if that box covers the whole range, the 100th draw is kept.
-        while(++draws < 100 && target_pos.x > -target_minDistance*ground_xHeight+transform.position.x && target_pos.x < target_minDistance*ground_xHeight+transform.position.x
-                && target_pos.y > -target_minDistance*ground_zHeight+transform.position.z && target_pos.y < target_minDistance*ground_zHeight+transform.position.z );
+        while(++draws < 100 && target_pos.x > -target_minDistance*ground_xHalfWidth+transform.position.x && target_pos.x < target_minDistance*ground_xHalfWidth+transform.position.x
+                && target_pos.y > -target_minDistance*ground_zHalfWidth+transform.position.z && target_pos.y < target_minDistance*ground_zHalfWidth+transform.position.z );
     }
 
     void Update(){
@@ -234,15 +234,13 @@ public class BotMover : MonoBehaviour
 
         
 
-        bool emergency_break = false;
-        RaycastHit ebreak1;
-        RaycastHit ebreak2;
+        bool emergency_brake = false;
 
-        if (Physics.Raycast(Emergency_ray_points[0].position, Emergency_ray_points[0].forward, out ebreak1, eDistance, toEmergencyDetect) || Physics.Raycast(Emergency_ray_points[1].position, Emergency_ray_points[1].forward, out ebreak2, eDistance, toEmergencyDetect)){
-            emergency_break = true;
+        if (Physics.Raycast(Emergency_ray_points[0].position, Emergency_ray_points[0].forward, out _, emergency_distance, toEmergencyDetect) || Physics.Raycast(Emergency_ray_points[1].position, Emergency_ray_points[1].forward, out _, emergency_distance, toEmergencyDetect)){
+            emergency_brake = true;
         }
 
-        if(emergency_break) {
+        if(emergency_brake) {
             // The hand brake only acts while the speed is above -1.5, and clamps the speed at
             // zero.
             if(current_speed > -1.5f){
@@ -255,7 +253,7 @@ public class BotMover : MonoBehaviour
         }
 
         Vector3 movement = transform.forward * current_speed * Time.deltaTime;
-        transform.Rotate(new Vector3(0, 1, 0) * moving_angle);
+        transform.Rotate(Vector3.up * moving_angle);
 
         rb.position += movement;
         
