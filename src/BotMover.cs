@@ -125,23 +125,23 @@ public class BotMover : MonoBehaviour
             bool detect = false;
             int inner_count = 0;
             int removed = 0;
-            float test = 0;
+            float heading_dot = 0;
             bool inner = true;
-            bool isOptimal = false;
+            bool ahead_hit = false;
             float inner_sum = 0;
 
             foreach(Transform ray in raycasting_points){
                 inner_sum += getRelativeAngle(transform.position + ray.forward);
 
-                test = 0;
+                heading_dot = 0;
                 RaycastHit hit;
                 if(Physics.Raycast(ray.position, ray.forward, out hit, viewRadius, toDetect)){
                     // Dot of the obstacle's heading with the ray: 1 means it moves the same way,
                     // negative means it faces toward this bot.
-                    test = Vector3.Dot(hit.collider.transform.forward, ray.forward);
+                    heading_dot = Vector3.Dot(hit.collider.transform.forward, ray.forward);
 
                     if(ray.forward == transform.forward){
-                        isOptimal = true;
+                        ahead_hit = true;
                         inner_count++;
                     }
                     
@@ -149,11 +149,11 @@ public class BotMover : MonoBehaviour
 
                     // Brakes when a hit is close, or when a slower car ahead is not coming
                     // head-on; a collider on this mask without the tag and BotMover throws here.
-                    if(hit.distance < 2f || ((hit.collider.tag != "player" && hit.collider.GetComponent<BotMover>().current_speed < current_speed && test > -0.5f) || (hit.collider.tag == "player" && hit.collider.GetComponent<PlayerMover>().current_speed < current_speed && test > -0.5f)))
+                    if(hit.distance < 2f || ((hit.collider.tag != "player" && hit.collider.GetComponent<BotMover>().current_speed < current_speed && heading_dot > -0.5f) || (hit.collider.tag == "player" && hit.collider.GetComponent<PlayerMover>().current_speed < current_speed && heading_dot > -0.5f)))
                     {
                         decelerate = true;
                     }
-                    else if(test < 1f && test > -0.5f){
+                    else if(heading_dot < 1f && heading_dot > -0.5f){
                         angle = getAngle() - rb.rotation.eulerAngles.y;
                     }
                     else{
@@ -173,7 +173,7 @@ public class BotMover : MonoBehaviour
 
             // Brakes only when the count of hits on forward-facing rays equals the ray count minus
             // 4, and one of them is straight ahead.
-            if(inner_count == raycasting_points.Length - 4 && isOptimal){
+            if(inner_count == raycasting_points.Length - 4 && ahead_hit){
                 decelerate = true;
             }
             else if(!inner){
