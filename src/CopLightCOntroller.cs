@@ -6,7 +6,7 @@ public class CopLightCOntroller : MonoBehaviour
 
     public Light[] lights;
 
-    private float maxIntensity;
+    private float peakIntensity;
     private Light curr_Light;
     private bool increase_Intensity;
     private int curr_index;
@@ -27,19 +27,19 @@ public class CopLightCOntroller : MonoBehaviour
             return MaxIntensity;
         }
 
-        float I_int = MaxIntensity * Mathf.Exp(-distance + minDistance);
+        float intensity = MaxIntensity * Mathf.Exp(-distance + minDistance);
 
-        if (I_int < MinIntensity){
+        if (intensity < MinIntensity){
 
-            I_int = MinIntensity;
+            intensity = MinIntensity;
         }
 
-        return I_int;
+        return intensity;
     }
     // Start is called before the first frame update
     void Start()
     {
-        maxIntensity = getIntensity(Vector3.Distance(transform.position, player_pos.position));
+        peakIntensity = getIntensity(Vector3.Distance(transform.position, player_pos.position));
 
         foreach(Light lit in lights){
             lit.intensity = 0;
@@ -53,7 +53,7 @@ public class CopLightCOntroller : MonoBehaviour
 
     void FixedUpdate()
     {
-        maxIntensity = getIntensity(Vector3.Distance(transform.position, player_pos.position));
+        peakIntensity = getIntensity(Vector3.Distance(transform.position, player_pos.position));
 
         // Below 0.2 the fading light is switched off and the next light starts to rise.
         if(!increase_Intensity && curr_Light.intensity < 0.2){
@@ -67,7 +67,7 @@ public class CopLightCOntroller : MonoBehaviour
 
         // The peak is taken again every step, so moving closer to the player raises the brightness
         // of the pulse.
-        if(curr_Light.intensity >= maxIntensity){
+        if(curr_Light.intensity >= peakIntensity){
             increase_Intensity = false;
         }
 
