@@ -25,10 +25,10 @@ public class BotAvoider : MonoBehaviour
     private float getRelativeAngle(Vector3 vec){
         // Bearing of a point relative to the bot's heading in degrees; 0 means straight ahead, and
         // the result is wrapped to ±180.
-        return Mathf.DeltaAngle(getSlopeAngle(transform.forward), Mathf.Atan2(vec.x - transform.position.x, vec.z - transform.position.z)*Mathf.Rad2Deg);
+        return Mathf.DeltaAngle(getHeadingAngle(transform.forward), Mathf.Atan2(vec.x - transform.position.x, vec.z - transform.position.z)*Mathf.Rad2Deg);
     }
 
-    private float getSlopeAngle(Vector3 vec){
+    private float getHeadingAngle(Vector3 vec){
         return Mathf.Atan2(vec.x , vec.z)*Mathf.Rad2Deg;
     }
 

@@ -82,10 +82,10 @@ public class BotMover : MonoBehaviour
     }
 
     private float getRelativeAngle(Vector3 vec){
-        return Mathf.DeltaAngle(getSlopeAngle(transform.forward), Mathf.Atan2(vec.x - transform.position.x, vec.z - transform.position.z) * Mathf.Rad2Deg);
+        return Mathf.DeltaAngle(getHeadingAngle(transform.forward), Mathf.Atan2(vec.x - transform.position.x, vec.z - transform.position.z) * Mathf.Rad2Deg);
     }
 
-    private float getSlopeAngle(Vector3 vec){
+    private float getHeadingAngle(Vector3 vec){
         return Mathf.Atan2(vec.x , vec.z) * Mathf.Rad2Deg;
     }
 
