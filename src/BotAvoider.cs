@@ -12,10 +12,10 @@ public class BotAvoider : MonoBehaviour
     /// Returns every collider on the mask within viewRadius, the bot's own collider included if it
     /// is on that layer.
     /// </summary>
-    public Collider[] FindVisibleTargets(LayerMask paramMask)
+    public Collider[] FindVisibleTargets(LayerMask layerMask)
     {   
         
-        return Physics.OverlapSphere(transform.position , viewRadius, paramMask);
+        return Physics.OverlapSphere(transform.position , viewRadius, layerMask);
     }
 
     public float distance(Vector3 position){
@@ -68,7 +68,7 @@ public class BotAvoider : MonoBehaviour
             angleInDegrees += transform.eulerAngles.y;
         }
 
-        // Returns 1 unit vector from
+        // Returns the unit vector at that angle.
         return new Vector3(
             Mathf.Sin(angleInDegrees * Mathf.Deg2Rad),
             0,
